@@ -1,0 +1,471 @@
+using System;
+using System.Collections;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Text;
+using Galrotro.Wcf.Interop;
+
+namespace Galrotro.CppInternals.OperatingSystemMessagePump
+{
+    /// <summary>
+    /// Creates a Win32 window, and processes its messages
+    /// </summary>
+    public unsafe class OperatingSystemMessagePump
+    {
+        private static readonly Object singletonLock = new Object();
+        internal static OperatingSystemMessagePump singleton = null;
+
+        /// <summary>
+        /// Gets the singleton instance of this class.
+        /// </summary>
+        /// <returns></returns>
+        static public OperatingSystemMessagePump GetObject()
+        {
+            lock (singletonLock)
+            {
+                if (singleton == null)
+                {
+                    singleton = new OperatingSystemMessagePump();
+                }
+                return singleton;
+            }
+        }
+
+        /// <summary>
+        /// These delegate types are the public event signatures.
+        /// </summary>
+        public delegate void DeviceChangeEventHandler(Win32DeviceChangeEvent p0);
+        public delegate void DesktopShortcutEventHandler(Win32DesktopShortcutEvent p0);
+        Action<Win32DeviceChangeEvent> deviceChangeEvent;
+        Action<Win32DesktopShortcutEvent> dsEvent;
+
+        void* mainThread;
+        void* extraThread;
+        void* mainThreadEvent;
+        void* extraThreadEvent;
+        bool isExtraThreadRunning;
+        HINSTANCE__* moduleHandle;
+        Queue eventQueue;
+        void* eventQueueEvent;
+        HWND__* windowHandle;
+        void* deviceHandle;
+        uint dsMsgId;
+
+        public event DeviceChangeEventHandler DeviceChangeEvent;
+        protected void raise_DeviceChangeEvent(Win32DeviceChangeEvent value0)
+        {
+            DeviceChangeEventHandler handler = DeviceChangeEvent;
+            if (handler != null)
+            {
+                handler(value0);
+            }
+        }
+
+        public event DesktopShortcutEventHandler DesktopShortcutEvent;
+        protected void raise_DesktopShortcutEvent(Win32DesktopShortcutEvent value0)
+        {
+            DesktopShortcutEventHandler handler = DesktopShortcutEvent;
+            if (handler != null)
+            {
+                handler(value0);
+            }
+        }
+
+        /// <summary>
+        /// Runs on the window thread; it only copies and queues, and decoding and event raising
+        /// happen later on the extra thread.
+        /// </summary>
+        internal void WindowProc( HWND__ * hwnd, uint uMsg, uint wParam, int lParam )
+        {
+          DateTime now = DateTime.Now;
+            OperatingSystemMessage eventToQueue = new OperatingSystemMessage();
+            eventToQueue.Time = now;
+            eventToQueue.Message = (int)uMsg;
+
+            // The desktop shortcut message is queued with no parameters.
+            if (uMsg != dsMsgId)
+            {
+                if (uMsg == (uint)NativeInterop.WindowsMessages.WM_DESTROY)
+                {
+                    NativeInterop.PostQuitMessage(0);
+                    return;
+                }
+                // Messages other than WM_DEVICECHANGE, and a WPARAM of zero, are dropped.
+                if (uMsg != (uint)NativeInterop.WindowsMessages.WM_DEVICECHANGE || wParam == 0)
+                {
+                    return;
+                }
+
+                Int32 ww = (Int32)wParam;
+                eventToQueue.WordParam = Encoding.UTF8.GetBytes(ww.ToString());
+
+                eventToQueue.LongParam = null;
+                if (lParam != 0)
+                {
+                    // The first DWORD of every DEV_BROADCAST structure is its total size in bytes,
+                    // so that many bytes are copied.
+                    Int32 llen = Marshal.ReadInt32((IntPtr)lParam);
+                    eventToQueue.LongParam = new Byte[llen];
+                    Marshal.Copy((IntPtr)lParam, eventToQueue.LongParam, 0, llen);
+                }
+            }
+
+            // Queue the received event and signal OperatingSystemMessagePump.eventQueueEvent
+            lock (eventQueue.SyncRoot)
+            {
+                eventQueue.Enqueue(eventToQueue);
+                NativeInterop.SetEvent(eventQueueEvent);
+            }
+        }
+
+        internal void ExtraFunction()
+        {
+            if (isExtraThreadRunning)
+            {
+                do
+                {
+                    // The one-second timeout lets the loop see isExtraThreadRunning turn false
+                    // even when no message arrives.
+                    NativeInterop.WaitForSingleObject(eventQueueEvent, 1000);
+                    ProcessEventQueue();
+                }
+                while (isExtraThreadRunning);
+            }
+            // Signals that the extra thread has stopped.
+            NativeInterop.SetEvent(extraThreadEvent);
+        }
+
+        private void ProcessEventQueue()
+        {
+            while (true)
+            {
+                String logMessage;
+                String name;
+                OperatingSystemMessage eventFromQueue;
+
+                lock (eventQueue.SyncRoot)
+                {
+                    // The event is reset only while the queue is empty and locked, so a new item
+                    // always sets it again.
+                    if (eventQueue.Count < 1)
+                    {
+                        NativeInterop.ResetEvent(eventQueueEvent);
+                        break;
+                    }
+                    // The item is dequeued inside the lock and handled outside it, so handlers
+                    // never block the window thread.
+                    eventFromQueue = (OperatingSystemMessage)eventQueue.Dequeue();
+                }
+
+                if (eventFromQueue.Message == (int)dsMsgId)
+                {
+                    var dsEvent = new Win32DesktopShortcutEvent();
+
+                    var h = DesktopShortcutEvent;
+                    if (h != null)
+                    {
+                        h(dsEvent);
+                    }
+                }
+                else if (eventFromQueue.Message == (int)NativeInterop.WindowsMessages.WM_DEVICECHANGE)
+                {
+                    logMessage = eventFromQueue.Time.ToString("HH.mm.ss.fff") + "   ->   ";
+
+                    String strWparam = Encoding.UTF8.GetString(eventFromQueue.WordParam);
+                    Int32 wparam = 0;
+                    // WordParam is the decimal text written by WindowProc, so this parse undoes
+                    // that encoding.
+                    Boolean check = Int32.TryParse(strWparam, out wparam);
+                    if (!check)
+                    {
+                        logMessage = (logMessage + String.Concat("WPARAM is invalid (", strWparam + ")"));
+                        continue;
+                    }
+
+                    Win32Dbt eventType;
+                    Boolean wparamShouldExist;
+                    Boolean lparamShouldExist;
+                    switch (wparam)
+                    {
+                        // DBT_DEVNODES_CHANGED carries no structure, so LPARAM must be absent; the
+                        // other two kinds must carry one.
+                        case NativeInterop.DBT_DEVNODES_CHANGED:
+                            wparamShouldExist = false;
+                            eventType = Win32Dbt.DeviceNodesChanged;
+                            break;
+                        case NativeInterop.DBT_DEVICEARRIVAL:
+                            wparamShouldExist = true;
+                            eventType = Win32Dbt.DeviceArrival;
+                            break;
+                        case NativeInterop.DBT_DEVICEREMOVECOMPLETE:
+                            wparamShouldExist = true;
+                            eventType = Win32Dbt.DeviceRemoveComplete;
+                            break;
+                        default:
+                            logMessage = (logMessage + String.Concat("WPARAM is invalid (", strWparam + ")"));
+                            continue;
+                    }
+
+                    // It is assumed here that "eventFromQueue.LongParam == null" and "LPARAM == 0" are the same condition
+                    lparamShouldExist = ((eventFromQueue.LongParam != null) ? true : false);
+                    // An event whose LPARAM presence does not match its kind is dropped.
+                    if (wparamShouldExist != lparamShouldExist)
+                    {
+                        logMessage = (logMessage + "LPARAM " +
+                                     (lparamShouldExist
+                                       ? "should"
+                                       : "does") + " not exist (" + eventType + ")");
+                        continue;
+                    }
+
+                    // Only DeviceNodesChanged reaches this point, and it is raised with null data.
+                    if (!lparamShouldExist)
+                    {
+                        SendDeviceChangeEvent(eventType, null);
+                        continue;
+                    }
+
+                    // The structure header is three DWORDs: size, device type and reserved, so 12
+                    // bytes.
+                    Int32 llen = eventFromQueue.LongParam.Length;
+                    // Smallest allowed is DEV_BROADCAST_HDR
+                    if (llen < 12)
+                    {
+                        logMessage = (logMessage + String.Concat("LPARAM size (", llen + ") is invalid (" + eventType) + ")");
+                        continue;
+                    }
+
+                    // Only the low byte of the little-endian device type at offset 4 is read.
+                    Byte devtype = eventFromQueue.LongParam[4];
+
+                    switch (devtype)
+                    {
+                        case NativeInterop.DBT_DEVTYP_VOLUME:
+                            {
+                                // DEV_BROADCAST_VOLUME is the header plus a 4-byte unit mask at
+                                // offset 12 and a 2-byte flags field at offset 16, so 20 bytes
+                                // with padding.
+                                if ((UInt32)llen < 20)
+                                {
+                                    logMessage = (logMessage + String.Concat("LPARAM (VOLUME) size (", llen + ") is invalid (" + eventType) + ", DBT_DEVTYP_VOLUME)");
+                                    continue;
+                                }
+
+                                // Smallest allowed is DEV_BROADCAST_VOLUME
+                                Int32 bitmask = (((eventFromQueue.LongParam[15] << 8) | eventFromQueue.LongParam[14]) << 8 | eventFromQueue.LongParam[13]) << 8 | eventFromQueue.LongParam[12];
+                                Int16 flags = (Int16)((eventFromQueue.LongParam[17] << 8) | eventFromQueue.LongParam[16]);
+
+                                String volume = String.Empty;
+                                if (bitmask != 0)
+                                {
+                                    Int32 one = 1;
+                                    Char letter = 'A';
+                                    // Bit n stands for drive letter A plus n; for example mask
+                                    // 0x14 sets bits 2 and 4 and gives "CE".
+                                    for (UInt32 i = 0; i < 26; i++, one *= 2, letter++)
+                                    {
+                                        if ((one & bitmask) != 0)
+                                        {
+                                            volume += letter;
+                                        }
+                                    }
+                                }
+
+                                Boolean affectsMedia = false;
+                                Boolean isNetworkVolume = false;
+                                if (flags != 0)
+                                {
+                                    // Only a flags value of exactly DBTF_MEDIA or exactly DBTF_NET
+                                    // is recognised; if both bits are set neither property is set.
+                                    switch (flags)
+                                    {
+                                        case NativeInterop.DBTF_MEDIA:
+                                            affectsMedia = true;
+                                            break;
+                                        case NativeInterop.DBTF_NET:
+                                            isNetworkVolume = true;
+                                            break;
+                                    }
+                                }
+
+                                var deviceBroadcastVolume = new Win32DevBroadcastVolume();
+                                deviceBroadcastVolume.AffectsMedia = affectsMedia;
+                                deviceBroadcastVolume.IsNetworkVolume = isNetworkVolume;
+                                deviceBroadcastVolume.LogicalUnits = volume;
+                                SendDeviceChangeEvent(eventType, deviceBroadcastVolume);
+                                continue;
+                            }
+                        case NativeInterop.DBT_DEVTYP_PORT:
+                            {
+                                if ((UInt32)llen < 16)
+                                {
+                                    logMessage = (logMessage + String.Concat("LPARAM (PORT) size (", llen + ") is invalid (" + eventType) + ", DBT_DEVTYP_PORT)");
+                                    continue;
+                                }
+
+                                // Smallest allowed is DEV_BROADCAST_PORT
+                                name = Encoding.Unicode.GetString(eventFromQueue.LongParam, (16 - 4), (llen - (16 - 4))).TrimEnd((char)0);
+                                var devBroadcastPort = new Win32DevBroadcastPort();
+                                devBroadcastPort.Name = name;
+                                SendDeviceChangeEvent(eventType, devBroadcastPort);
+                                continue;
+                            }
+                        case NativeInterop.DBT_DEVTYP_DEVICEINTERFACE:
+                        {
+                            // DEV_BROADCAST_DEVICEINTERFACE is the 12-byte header plus a 16-byte
+                            // class GUID plus at least one UTF-16 character, so 32 bytes.
+                            if ((UInt32)llen < 32)
+                            {
+                                logMessage = (logMessage + String.Concat("LPARAM (DEVICE INTERFACE) size (", llen + ") is invalid (" + eventType) + ", DBT_DEVTYP_DEVICEINTERFACE)");
+                                continue;
+                            }
+                            // Smallest allowed is DEV_BROADCAST_INTERFACE
+
+                            Byte[] classGuidBin = new Byte[16];
+                            for (Int32 i = 0; i < 16; i++)
+                            {
+                              // The class GUID occupies offsets 12 through 27.
+                              classGuidBin[i] = eventFromQueue.LongParam[i + (16 - 4)];
+                            }
+
+                            // The name starts at offset 28, after the class GUID.
+                            name = Encoding.Unicode.GetString(eventFromQueue.LongParam, (32 - 4), (llen - (32 - 4))).TrimEnd((char)0);
+                            // The name must start with the four characters \\?\ ; the instance
+                            // identifier begins at index 4.
+                            if (!name.StartsWith("\\\\?\\"))
+                            {
+                                logMessage = (logMessage +
+                                  String.Concat("LPARAM (DEVICE INTERFACE) name (", name + ") has invalid start (" + eventType) + ", DBT_DEVTYP_DEVICEINTERFACE)");
+                                continue;
+                            }
+
+                            // The text between the prefix and "#{" is the instance identifier with
+                            // its backslashes written as hashes.
+                            Int32 i3 = name.IndexOf("#{");
+                            if (i3 < 4)
+                            {
+                                logMessage = (logMessage +
+                                  String.Concat("LPARAM (DEVICE INTERFACE) name (", name + ") has no instance ID end (" + eventType) + ", DBT_DEVTYP_DEVICEINTERFACE)");
+                                continue;
+                            }
+                            String instanceId = name.Substring(4, (i3 - 4));
+
+                            Int32 i1 = instanceId.IndexOf('#');
+                            if (i1 < 1)
+                            {
+                                logMessage = (logMessage +
+                                  String.Concat("LPARAM (DEVICE INTERFACE) name (", name + ") has wrong first hash (" + eventType) + ", DBT_DEVTYP_DEVICEINTERFACE)");
+                                continue;
+                            }
+
+                            Int32 i2 = instanceId.IndexOf('#', (i1 + 1));
+                            // Exactly two inner hashes are required, with text on both sides of
+                            // each; for example "USB#VID_1#5" becomes "USB\VID_1\5".
+                            if (i2 <= (i1 + 1) || i2 == (instanceId.Length - 1))
+                            {
+                                logMessage = (logMessage +
+                                              String.Concat("LPARAM (DEVICE INTERFACE) name (",
+                                                            name + ") has wrong second hash (" + eventType) +
+                                                            ", DBT_DEVTYP_DEVICEINTERFACE)");
+                                continue;
+                            }
+                            // Each hash is swapped for a backslash at the same index, so i2 stays
+                            // valid after the first swap.
+                            instanceId = instanceId.Remove(i1, 1);
+                            instanceId = instanceId.Insert(i1, "\\");
+                            instanceId = instanceId.Remove(i2, 1);
+                            instanceId = instanceId.Insert(i2, "\\");
+                            // Upper-casing matches the identifier form returned by the
+                            // configuration manager.
+                            instanceId = instanceId.ToUpperInvariant();
+
+                            Guid networkAdapterUniqueId = Guid.Empty;
+                            // A second braced GUID after the interface class GUID is taken as the
+                            // network adapter identifier; without one it stays Guid.Empty.
+                            Int32 i4 = name.IndexOf("}\\{", (i3 + 2));
+                            if (i4 > (i3 + 1))
+                            {
+                                // This moves i4 to the opening brace, so the substring includes
+                                // both braces.
+                                i4 += 2;
+                                Int32 i5 = name.IndexOf('}', (i4 + 1));
+                                if (i5 <= i4)
+                                {
+                                    logMessage = (logMessage +
+                                                  String.Concat("LPARAM (DEVICE INTERFACE) name (",
+                                                                name + ") has no network adapter GUID end (" + eventType) +
+                                                                ", DBT_DEVTYP_DEVICEINTERFACE)");
+                                    continue;
+                                }
+
+                                String tempGuid = name.Substring(i4, (i5 - i4 + 1));
+                                try
+                                {
+                                    // The Guid constructor throws on bad text, which drops the
+                                    // event.
+                                    Guid guid2 = new Guid(tempGuid);
+                                    networkAdapterUniqueId = guid2;
+                                }
+                                catch (Exception)
+                                {
+                                  logMessage = (logMessage +
+                                        String.Concat("LPARAM (DEVICE INTERFACE) name (",
+                                                      name + ") has wrong network adapter GUID (" + eventType) +
+                                                      ", DBT_DEVTYP_DEVICEINTERFACE)");
+                                  continue;
+                                }
+                            }
+
+                            var devBroadcastDeviceInterface = new Win32DevBroadcastDeviceInterface();
+                            // The constructor reads the 16 bytes in Windows GUID layout, with the
+                            // first three fields little-endian.
+                            var guid = new Guid(classGuidBin);
+                            devBroadcastDeviceInterface.ClassGuid = guid;
+                            devBroadcastDeviceInterface.InstanceId = instanceId;
+                            devBroadcastDeviceInterface.NetworkAdapterUniqueId = networkAdapterUniqueId;
+
+                            SendDeviceChangeEvent(eventType, devBroadcastDeviceInterface);
+                            continue;
+                            }
+                        // Device types other than volume, port and interface are dropped.
+                        default:
+                            logMessage = (logMessage + String.Concat("LPARAM device type (", devtype + ") is invalid (" + eventType) + ", " + llen + ")");
+                            continue;
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Handlers run on the queue thread, one at a time and in arrival order.
+        /// </summary>
+        private void SendDeviceChangeEvent(Win32Dbt eventType, Win32DevBroadcastHeader eventData)
+        {
+            var deviceChangeEvent = new Win32DeviceChangeEvent();
+            deviceChangeEvent.Type = eventType;
+            deviceChangeEvent.Data = eventData;
+
+            // Raise deviceChangeEvent
+            var dce = DeviceChangeEvent;
+            if (dce != null)
+            {
+                dce(deviceChangeEvent);
+            }
+        }
+
+        private void SendDesktopShortcutEvent()
+        {
+            var shortcutEvent = new Win32DesktopShortcutEvent();
+            var dse = DesktopShortcutEvent;
+            if (dse != null)
+            {
+                dse(shortcutEvent);
+            }
+        }
+
+
+        private static void LogInfo(String info)
+        {
+        }
+    }
+}
