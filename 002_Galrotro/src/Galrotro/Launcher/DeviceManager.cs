@@ -11,12 +11,11 @@ using System.Drawing.Imaging;
 using System.Security.Principal;
 using System.IO;
 using Common;
-using Win32;
 using Microsoft.Win32;
 using Galrotro.CppInternals.OperatingSystemMessagePump;
 using Galrotro.CppInternals;
 using Galrotro.Launcher;
-using Galrotro.Launcher.Updater;
+using Updater;
 
 
 #region Enumerations
@@ -215,16 +214,16 @@ namespace Galrotro.Launcher
 
             switch (changeEvent.Type)   // see Enumeration Win32Dbt at the top of the file
             {
-                case Win32Dbt.DeviceArrival:
+                case global::Win32Dbt.DeviceArrival:
                     Logger.GetInstance("L").Log(TraceLevel.Info, "Device has been arrived.");
                     break;
 
-                case Win32Dbt.DeviceRemoveComplete:
+                case global::Win32Dbt.DeviceRemoveComplete:
                     Logger.GetInstance("L").Log(TraceLevel.Info, "Device has been removed.");
                     deviceRemoved = true;
                     break;
 
-                case Win32Dbt.DeviceNodesChanged:
+                case global::Win32Dbt.DeviceNodesChanged:
                     Logger.GetInstance("L").Log(TraceLevel.Info, "Device nodes have changed.");
                     return;
 
@@ -486,15 +485,15 @@ namespace Galrotro.Launcher
                 // if that doesn't work, we use the last recently used device data of the current user
                 // if that doesn't work either, use the last recently used device backup globally for this PC (not user specific)
 
-                string deviceName = Common.Helper.GetRegistryKeyValue(Logger.GetInstance("U"), Microsoft.Win32.Registry.CurrentUser, Helper.RegistyPathLordeTo, "CurrentDeviceName");
+                string deviceName = Common.Helper.GetRegistryKeyValue(Logger.GetInstance("L"), Microsoft.Win32.Registry.CurrentUser, Helper.RegistyPathLordeTo, "CurrentDeviceName");
 
                 if (deviceName.Equals(string.Empty))
                 {
-                    deviceName = Common.Helper.GetRegistryKeyValue(Logger.GetInstance("U"), Microsoft.Win32.Registry.CurrentUser, Helper.RegistyPathLordeToLru, "LruDeviceName");
+                    deviceName = Common.Helper.GetRegistryKeyValue(Logger.GetInstance("L"), Microsoft.Win32.Registry.CurrentUser, Helper.RegistyPathLordeToLru, "LruDeviceName");
 
                     if (deviceName.Equals(string.Empty))
                     {
-                        deviceName = Common.Helper.GetRegistryKeyValue(Logger.GetInstance("U"), Microsoft.Win32.Registry.LocalMachine, Helper.RegistyPathLordeToLru_CurrentUserBackup, "LruDeviceName");
+                        deviceName = Common.Helper.GetRegistryKeyValue(Logger.GetInstance("L"), Microsoft.Win32.Registry.LocalMachine, Helper.RegistyPathLordeToLru_CurrentUserBackup, "LruDeviceName");
                     }
                 }
 
@@ -506,7 +505,7 @@ namespace Galrotro.Launcher
                     if (device != null)
                     {
                         // get plmn for this device from registry
-                        string plmn = Common.Helper.GetRegistryKeyValue(Logger.GetInstance("U"), Microsoft.Win32.Registry.LocalMachine, Helper.RegistyPathLordeTo, "VF_PLMN");
+                        string plmn = Common.Helper.GetRegistryKeyValue(Logger.GetInstance("L"), Microsoft.Win32.Registry.LocalMachine, Helper.RegistyPathLordeTo, "VF_PLMN");
 
                         // find the corresponding OpCo in the device
                         opco = device.GetOpco(plmn);
@@ -521,15 +520,9 @@ namespace Galrotro.Launcher
                 // last chance, use the globally applied default OpCo
                 if (opco == null)
                 {
-                    // The global default OpCo is assigned, but its URL is not copied into
-                    // browserUrl. On this path browserUrl stays empty for the ping and the launch
-                    // below.
                     opco = settings.OpcoDefault;
                 }
-                else
-                {
-                    browserUrl = opco.BrowserUrl;
-                }
+                browserUrl = opco.BrowserUrl;
             }
 
             // ##########
@@ -650,7 +643,7 @@ namespace Galrotro.Launcher
 
             // if the application lauches, check for LastRecentlyUsed-Entry in registry
             // if no entry found, then use the default OpCo from the config file
-            // otherwise use the converted device named by the registry entry "lruDeviceName"
+            // otherwise use the converted device named by the registry entry "LruDeviceName"
 
             ResourceManager resourceMngr = new ResourceManager("Launcher.Resources.LordeTo", typeof(GuiInfoLarge).Assembly);
 
@@ -666,10 +659,7 @@ namespace Galrotro.Launcher
             // #########
 
             string headerReplace, wlanReplace;
-            // The value name here is "lruDeviceName", while the insert handler writes
-            // "LruDeviceName". Registry value names are case-insensitive, so both refer to the
-            // same value.
-            string lruDeviceName = Common.Helper.GetRegistryKeyValue(Logger.GetInstance("L"), Microsoft.Win32.Registry.CurrentUser, Helper.RegistyPathLordeToLru, "lruDeviceName");
+            string lruDeviceName = Common.Helper.GetRegistryKeyValue(Logger.GetInstance("L"), Microsoft.Win32.Registry.CurrentUser, Helper.RegistyPathLordeToLru, "LruDeviceName");
 
             if (string.IsNullOrEmpty(lruDeviceName))
             {
