@@ -464,6 +464,214 @@ namespace Galrotro.CppInternals.OperatingSystemMessagePump
         }
 
 
+        #region Start and Stop
+
+        /// <summary>
+        /// The class name of the pump's hidden window.
+        /// </summary>
+        private const String WindowClassName = "GalrotroOperatingSystemMessagePump";
+
+        /// <summary>
+        /// The name of the registered window message that stands for the desktop shortcut.
+        /// </summary>
+        private const String DesktopShortcutMessageName = "Galrotro-Mobile-WiFi-DesktopShortcut";
+
+        /// <summary>
+        /// How long Stop waits for each thread to end, in milliseconds.
+        /// </summary>
+        private const uint StopTimeout = 5000;
+
+        private readonly Object startStopLock = new Object();
+
+        // The delegates handed to native code live in fields, so the GC does not collect them
+        // while the window and the threads use them.
+        private NativeInterop.WindowProcedure windowProcedure;
+        private NativeInterop.ThreadProcedure mainThreadProcedure;
+        private NativeInterop.ThreadProcedure extraThreadProcedure;
+
+        /// <summary>
+        /// Starts the window thread and the queue thread.
+        /// </summary>
+        /// <returns>True once the window is ready, also when the pump already runs; false when a
+        /// step fails, and then nothing is left running.</returns>
+        [return: MarshalAs(UnmanagedType.U1)]
+        public virtual bool Start()
+        {
+            lock (startStopLock)
+            {
+                if (mainThread != null)
+                {
+                    return true;
+                }
+
+                eventQueue = new Queue();
+                // ProcessEventQueue resets eventQueueEvent itself, so it is a manual-reset event.
+                eventQueueEvent = NativeInterop.CreateEventW(IntPtr.Zero, true, false, null);
+                mainThreadEvent = NativeInterop.CreateEventW(IntPtr.Zero, true, false, null);
+                extraThreadEvent = NativeInterop.CreateEventW(IntPtr.Zero, true, false, null);
+                moduleHandle = NativeInterop.GetModuleHandleW(null);
+                if (eventQueueEvent == null || mainThreadEvent == null || extraThreadEvent == null || moduleHandle == null)
+                {
+                    Stop();
+                    return false;
+                }
+
+                windowProcedure = new NativeInterop.WindowProcedure(WindowProcedureFunction);
+                mainThreadProcedure = new NativeInterop.ThreadProcedure(MainThreadFunction);
+                extraThreadProcedure = new NativeInterop.ThreadProcedure(ExtraThreadFunction);
+
+                // The window thread signals mainThreadEvent when its window is ready or a step has
+                // failed; windowHandle tells which.
+                mainThread = NativeInterop.CreateThread(IntPtr.Zero, UIntPtr.Zero, mainThreadProcedure, IntPtr.Zero, 0, IntPtr.Zero);
+                if (mainThread == null
+                    || NativeInterop.WaitForSingleObject(mainThreadEvent, NativeInterop.INFINITE) != NativeInterop.WAIT_OBJECT_0
+                    || windowHandle == null)
+                {
+                    Stop();
+                    return false;
+                }
+
+                isExtraThreadRunning = true;
+                extraThread = NativeInterop.CreateThread(IntPtr.Zero, UIntPtr.Zero, extraThreadProcedure, IntPtr.Zero, 0, IntPtr.Zero);
+                if (extraThread == null)
+                {
+                    isExtraThreadRunning = false;
+                    Stop();
+                    return false;
+                }
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// Ends both threads and closes the handles; also cleans up after a failed Start.
+        /// </summary>
+        /// <returns>True when nothing is left running, false when a thread did not end in
+        /// time.</returns>
+        [return: MarshalAs(UnmanagedType.U1)]
+        public virtual bool Stop()
+        {
+            lock (startStopLock)
+            {
+                // WM_CLOSE makes the window destroy itself; WindowProc then posts WM_QUIT, which
+                // ends the window thread's message loop.
+                if (windowHandle != null)
+                {
+                    NativeInterop.PostMessageW(windowHandle, (uint)NativeInterop.WindowsMessages.WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
+                }
+                if (mainThread != null && NativeInterop.WaitForSingleObject(mainThread, StopTimeout) != NativeInterop.WAIT_OBJECT_0)
+                {
+                    return false;
+                }
+
+                // Setting eventQueueEvent wakes ExtraFunction at once; it sees isExtraThreadRunning
+                // false and signals extraThreadEvent.
+                isExtraThreadRunning = false;
+                if (extraThread != null)
+                {
+                    NativeInterop.SetEvent(eventQueueEvent);
+                    if (NativeInterop.WaitForSingleObject(extraThreadEvent, StopTimeout) != NativeInterop.WAIT_OBJECT_0)
+                    {
+                        return false;
+                    }
+                }
+
+                CloseHandle(ref mainThread);
+                CloseHandle(ref extraThread);
+                CloseHandle(ref mainThreadEvent);
+                CloseHandle(ref extraThreadEvent);
+                CloseHandle(ref eventQueueEvent);
+                windowHandle = null;
+                deviceHandle = null;
+                return true;
+            }
+        }
+
+        private static void CloseHandle(ref void* handle)
+        {
+            if (handle != null)
+            {
+                NativeInterop.CloseHandle(handle);
+                handle = null;
+            }
+        }
+
+        /// <summary>
+        /// The window thread: a hidden window of its own class, registered for the device
+        /// interface notifications of all classes, and its message loop.
+        /// </summary>
+        private uint MainThreadFunction(IntPtr parameter)
+        {
+            NativeInterop.WNDCLASSEXW windowClass = new NativeInterop.WNDCLASSEXW();
+            windowClass.cbSize = (uint)Marshal.SizeOf(typeof(NativeInterop.WNDCLASSEXW));
+            windowClass.lpfnWndProc = windowProcedure;
+            windowClass.hInstance = (IntPtr)moduleHandle;
+            windowClass.lpszClassName = WindowClassName;
+            bool classRegistered = (NativeInterop.RegisterClassExW(ref windowClass) != 0);
+
+            dsMsgId = NativeInterop.RegisterWindowMessageW(DesktopShortcutMessageName);
+            if (classRegistered && dsMsgId != 0)
+            {
+                // A top-level window without WS_VISIBLE: hidden, yet reached by broadcasts, which
+                // a message-only window is not.
+                windowHandle = NativeInterop.CreateWindowExW(0, WindowClassName, WindowClassName, 0, 0, 0, 0, 0, null, IntPtr.Zero, moduleHandle, IntPtr.Zero);
+            }
+            if (windowHandle != null)
+            {
+                NativeInterop.DEV_BROADCAST_DEVICEINTERFACE_W filter = new NativeInterop.DEV_BROADCAST_DEVICEINTERFACE_W();
+                filter.dbcc_size = (uint)Marshal.SizeOf(typeof(NativeInterop.DEV_BROADCAST_DEVICEINTERFACE_W));
+                filter.dbcc_devicetype = NativeInterop.DBT_DEVTYP_DEVICEINTERFACE;
+                deviceHandle = NativeInterop.RegisterDeviceNotificationW(windowHandle, ref filter,
+                    NativeInterop.DEVICE_NOTIFY_WINDOW_HANDLE | NativeInterop.DEVICE_NOTIFY_ALL_INTERFACE_CLASSES);
+                if (deviceHandle == null)
+                {
+                    NativeInterop.DestroyWindow(windowHandle);
+                    windowHandle = null;
+                }
+            }
+
+            bool ready = (windowHandle != null);
+            NativeInterop.SetEvent(mainThreadEvent);
+
+            if (ready)
+            {
+                NativeInterop.MSG message;
+                // GetMessage returns 0 for WM_QUIT and -1 on failure.
+                while (NativeInterop.GetMessageW(out message, null, 0, 0) > 0)
+                {
+                    NativeInterop.DispatchMessageW(ref message);
+                }
+                NativeInterop.UnregisterDeviceNotification(deviceHandle);
+            }
+            if (classRegistered)
+            {
+                NativeInterop.UnregisterClassW(WindowClassName, moduleHandle);
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// The window procedure of the pump's class: WindowProc sees every message, then the
+        /// default handling follows (WM_CLOSE destroys the window).
+        /// </summary>
+        private IntPtr WindowProcedureFunction(IntPtr hWnd, uint uMsg, IntPtr wParam, IntPtr lParam)
+        {
+            // LPARAM is cut to 32 bits, as in the 32-bit product.
+            WindowProc((HWND__*)hWnd, uMsg, (uint)wParam.ToInt64(), unchecked((int)lParam.ToInt64()));
+            return NativeInterop.DefWindowProcW(hWnd, uMsg, wParam, lParam);
+        }
+
+        /// <summary>
+        /// The queue thread.
+        /// </summary>
+        private uint ExtraThreadFunction(IntPtr parameter)
+        {
+            ExtraFunction();
+            return 0;
+        }
+
+        #endregion
+
         private static void LogInfo(String info)
         {
         }
