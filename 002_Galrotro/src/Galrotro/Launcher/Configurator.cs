@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using Galrotro.CppInternals.OperatingSystemMessagePump;
+using Common;
 
 namespace Galrotro.Launcher
 {
