@@ -185,7 +185,9 @@ namespace Updater
             string languageAbbreviation = "Languages_" + regionInfo + ".xml";
 
             // Build filename as the full path + file
-            string languageFile = Application.StartupPath + Path.DirectorySeparatorChar + "Languages" + Path.DirectorySeparatorChar + languageAbbreviation;
+            // Mended: beside the program's assembly; Application.StartupPath named the hosting
+            // process's folder when another program (such as the test host) runs these classes.
+            string languageFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Languages" + Path.DirectorySeparatorChar + languageAbbreviation);
 
             // Load languages file
             languages = Helper.LoadLanguages(languageFile, Logger.GetInstance("U"));
