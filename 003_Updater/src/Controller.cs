@@ -185,8 +185,7 @@ namespace Updater
             string languageAbbreviation = "Languages_" + regionInfo + ".xml";
 
             // Build filename as the full path + file
-            // Mended: beside the program's assembly; Application.StartupPath named the hosting
-            // process's folder when another program (such as the test host) runs these classes.
+            // Beside Updater.exe: the folder of this assembly, also when another process hosts it
             string languageFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Languages" + Path.DirectorySeparatorChar + languageAbbreviation);
 
             // Load languages file
