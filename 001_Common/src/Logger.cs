@@ -76,7 +76,12 @@ namespace Common
             string line = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " [" + System.Threading.Thread.CurrentThread.ManagedThreadId + "] " + caller + ": " + text;
             lock (fileLock)
             {
-                File.AppendAllText(filePathName, line + Environment.NewLine);
+                // Shared, so that another process of the program and a reader can keep the file
+                // open meanwhile.
+                using (StreamWriter writer = new StreamWriter(new FileStream(filePathName, FileMode.Append, FileAccess.Write, FileShare.ReadWrite)))
+                {
+                    writer.WriteLine(line);
+                }
             }
         }
     }

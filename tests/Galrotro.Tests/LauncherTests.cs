@@ -100,7 +100,16 @@ namespace Galrotro.Tests
 
         private static string Log(string app)
         {
-            return File.ReadAllText(Path.Combine(Path.GetTempPath(), app + ".log"));
+            string file = Path.Combine(Path.GetTempPath(), app + ".log");
+            if (!File.Exists(file))
+            {
+                return string.Empty;
+            }
+            // Shared for writing: the Launcher goes on logging while the test reads.
+            using (StreamReader reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            {
+                return reader.ReadToEnd();
+            }
         }
 
         private static int Count(string text, string part)
@@ -219,7 +228,7 @@ namespace Galrotro.Tests
         [Fact]
         public void E_RemovalClearsTheCurrentDeviceAndKeepsTheLastUsed()
         {
-            Device(Stick("removal", "20"), "Removed device matches XML file entry");
+            Device(Stick("removal", "20"), "OnDeviceInterfaceRemoved");
 
             Assert.Equal(string.Empty, User("CurrentDeviceName"));
             Assert.Equal(string.Empty, TestSupport.MachineValue(Helper.RegistyPathLordeTo_CurrentUserBackup, "CurrentDeviceManufacturer"));

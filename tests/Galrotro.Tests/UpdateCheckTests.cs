@@ -72,7 +72,7 @@ namespace Galrotro.Tests
 
             Assert.DoesNotContain("Notification", RunUpdater());
 
-            using (FileStream stream = File.OpenRead(log))
+            using (FileStream stream = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 stream.Seek(start, SeekOrigin.Begin);
                 Assert.Contains("Agent.exe is not connected to notification server.", new StreamReader(stream).ReadToEnd());
