@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -42,10 +41,7 @@ namespace Galrotro.Tests
 
         public LauncherFixture()
         {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            PageUrl = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-            probe.Stop();
+            PageUrl = "http://127.0.0.1:" + TestSupport.FreePort() + "/";
             page.Prefixes.Add(PageUrl);
             page.Start();
             ThreadPool.QueueUserWorkItem(delegate { Serve(); });
@@ -100,16 +96,7 @@ namespace Galrotro.Tests
 
         private static string Log(string app)
         {
-            string file = Path.Combine(Path.GetTempPath(), app + ".log");
-            if (!File.Exists(file))
-            {
-                return string.Empty;
-            }
-            // Shared for writing: the Launcher goes on logging while the test reads.
-            using (StreamReader reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-            {
-                return reader.ReadToEnd();
-            }
+            return TestSupport.ReadLog(Path.Combine(Path.GetTempPath(), app + ".log"));
         }
 
         private static int Count(string text, string part)

@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using Microsoft.Win32;
 using Common;
@@ -50,6 +52,35 @@ namespace Galrotro.Tests
         internal static string MachineValue(string path, string name)
         {
             return Helper.GetRegistryKeyValue(Logger.GetInstance("L"), Registry.LocalMachine, path, name);
+        }
+
+        /// <summary>
+        /// A loopback port that nothing listens on.
+        /// </summary>
+        internal static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// A log's text from the given length on; empty while it does not exist. Shared for
+        /// writing: the programs go on logging while the test reads.
+        /// </summary>
+        internal static string ReadLog(string file, long from = 0)
+        {
+            if (!File.Exists(file))
+            {
+                return string.Empty;
+            }
+            using (FileStream stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                stream.Seek(from, SeekOrigin.Begin);
+                return new StreamReader(stream).ReadToEnd();
+            }
         }
 
         /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using Microsoft.Win32;
@@ -17,7 +16,7 @@ namespace Galrotro.Tests
     public class UpdateCheckTests : IDisposable
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "UpdateCheckTests-" + Guid.NewGuid().ToString("N"));
-        private readonly int port = FreePort();
+        private readonly int port = TestSupport.FreePort();
         private Process server;
 
         public UpdateCheckTests()
@@ -72,23 +71,10 @@ namespace Galrotro.Tests
 
             Assert.DoesNotContain("Notification", RunUpdater());
 
-            using (FileStream stream = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-            {
-                stream.Seek(start, SeekOrigin.Begin);
-                Assert.Contains("Agent.exe is not connected to notification server.", new StreamReader(stream).ReadToEnd());
-            }
+            Assert.Contains("Agent.exe is not connected to notification server.", TestSupport.ReadLog(log, start));
         }
 
         #region Helpers
-
-        private static int FreePort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
 
         private void StartServer(string notifications)
         {

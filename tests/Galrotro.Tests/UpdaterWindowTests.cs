@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
@@ -152,10 +150,7 @@ namespace Galrotro.Tests
         [Fact]
         public void CheckNowWithoutServerEndsNotConnectedAndIsEnabledAgain()
         {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = TestSupport.FreePort();
 
             InWindow(gui =>
             {
@@ -171,11 +166,7 @@ namespace Galrotro.Tests
                     Application.DoEvents();
                     return checkNow.Enabled;
                 }, 30000));
-                using (FileStream stream = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-                {
-                    stream.Seek(start, SeekOrigin.Begin);
-                    Assert.Contains("Agent.exe is not connected to notification server.", new StreamReader(stream).ReadToEnd());
-                }
+                Assert.Contains("Agent.exe is not connected to notification server.", TestSupport.ReadLog(log, start));
             }, "GalrotroUpdateServer=http://127.0.0.1:" + port + "/", "GalrotroProductCode=GalrotroMW", "GalrotroUpdateVersion=2.1");
         }
 
