@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -81,6 +82,9 @@ namespace Galrotro.Tests
     <Opco><Plmn>default</Plmn><AppName>Stick App</AppName><WlanName>Stick WLAN</WlanName><BrowserUrl /></Opco></Opcos></Device>
   <Device><Name>Fresh Stick</Name><Manufacturer>Maker B</Manufacturer><InstanceId>USB\VID_BBBB&amp;PID_0002</InstanceId>
     <ClassGuid>{0}</ClassGuid><Converted>false</Converted><EjectCmd>/bin/touch {2}</EjectCmd><LaunchBrowser>false</LaunchBrowser></Device>
+  <Device><Name>Plain Stick</Name><Manufacturer>Maker D</Manufacturer><InstanceId>USB\VID_DDDD&amp;PID_0004</InstanceId>
+    <ClassGuid>{0}</ClassGuid><Converted>true</Converted><EjectCmd /><LaunchBrowser>false</LaunchBrowser><Opcos>
+    <Opco><Plmn>26202</Plmn><AppName>Plain Web</AppName><WlanName>Plain WLAN</WlanName><BrowserUrl>{1}</BrowserUrl></Opco></Opcos></Device>
 </Devices><OpcoDefault><Plmn>default</Plmn><AppName>Default App</AppName><WlanName>Default WLAN</WlanName><BrowserUrl /></OpcoDefault></Settings>";
     }
 
@@ -162,7 +166,7 @@ namespace Galrotro.Tests
         }
 
         [Fact]
-        public void B_DesktopShortcutWithoutDeviceShowsProductNotFound()
+        public void B_DesktopShortcutWithoutDeviceShowsProductNotFoundUnlessTheDefaultPageAnswers()
         {
             string[] texts = DesktopShortcut();
             Assert.Contains("Default App", texts[0]);
@@ -172,6 +176,19 @@ namespace Galrotro.Tests
             texts = DesktopShortcut();
             Assert.Contains("Stick App", texts[0]);
             Assert.Contains("Stick WLAN", texts[1]);
+
+            // A last used device with neither an OpCo for the PLMN nor a default one: the global default.
+            Helper.SetRegistryKeyValue(Logger.GetInstance("L"), Registry.CurrentUser, Helper.RegistyPathLordeToLru, "LruDeviceName", "Plain Stick");
+            texts = DesktopShortcut();
+            Assert.Contains("Default App", texts[0]);
+            Assert.Contains("Default WLAN", texts[1]);
+
+            // No device known: the global default OpCo's page answers, and the browser opens there.
+            Helper.SetRegistryKeyValue(Logger.GetInstance("L"), Registry.CurrentUser, Helper.RegistyPathLordeToLru, "LruDeviceName", string.Empty);
+            Settings settings = (Settings)typeof(DeviceManager).GetProperty("Settings", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null, null);
+            settings.OpcoDefault.BrowserUrl = launcher.PageUrl + "default";
+            Assert.Null(DesktopShortcut());
+            Assert.True(TestSupport.WaitFor(() => Log("Launcher").Contains("Starting default browser asynchronous with URL \"" + launcher.PageUrl + "default\"")));
         }
 
         [Fact]

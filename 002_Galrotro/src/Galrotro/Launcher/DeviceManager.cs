@@ -97,6 +97,7 @@ namespace Galrotro.Launcher
             RegistryKey currentCcsKey = rootkey.OpenSubKey(@"SYSTEM\CurrentControlSet");
             enumeratorKey = currentCcsKey.OpenSubKey(@"Enum");
             networkAdapterKey = currentCcsKey.OpenSubKey(@"Control\Network\{4D36E972-E325-11CE-BFC1-08002BE10318}");
+            currentCcsKey.Close();
 
             // #####
             // read XML settings file
@@ -147,12 +148,15 @@ namespace Galrotro.Launcher
         }
 
         /// <summary>
-        /// The handler is not detached and the registry keys are not closed. After this, an event
-        /// that arrives would hit a null importantGuids list.
+        /// The handler is not detached. After this, an event that arrives would hit a null
+        /// importantGuids list.
         /// </summary>
         internal static void Deinitialize()
         {
             Configurator.ConfigureOperatingSystemMessagePump(false);
+
+            enumeratorKey.Close();
+            networkAdapterKey.Close();
 
             messagePump = null;
             importantGuids = null;
@@ -359,11 +363,11 @@ namespace Galrotro.Launcher
                         // set device that was inserted
                         deviceInserted = dev;   // set the device that was inserted
 
-                        // The same entry can be added more than once if arrival events repeat.
-                        // Each removal takes out only one copy, so the count can stay above zero
-                        // after the stick is gone, and the desktop shortcut then still opens the
-                        // browser.
-                        currentlyInsertedDevices.Add(dev);
+                        // Repeated arrival events add the entry once, so one removal takes it out.
+                        if (!currentlyInsertedDevices.Contains(dev))
+                        {
+                            currentlyInsertedDevices.Add(dev);
+                        }
 
                         // "HKEY_CURRENT_USER/Software/Galrotro/LordeTo"
                         Common.Helper.SetRegistryKeyValue(Logger.GetInstance("L"), Microsoft.Win32.Registry.CurrentUser, Helper.RegistyPathLordeTo, "CurrentDeviceName", dev.Name);
@@ -681,16 +685,15 @@ namespace Galrotro.Launcher
                 else
                 {
                     // find OpCo entry (plmn) in this device 
-                    // if it is missing, the device's default OpCo is used
+                    // if it is missing, the device's default OpCo is used, else the globally applied one
                     Opco opco = deviceLastUsed.GetOpco(plmnRegistry);
                     if (opco == null)
                     {
                         Logger.GetInstance("L").WriteLine("Can't find OpCo " + plmnRegistry + " for converted device " + lruDeviceName + ".");
-                        Logger.GetInstance("L").WriteLine("Will use OpCo '" + deviceLastUsed.GetOpcoDefault().Plmn + "' instead.");
-                        // This assumes the device's default OpCo exists. If GetOpcoDefault returns
-                        // null here, the calls throw.
-                        headerReplace = Common.Helper.ReplacePlaceholder(Logger.GetInstance("L"), deviceLastUsed.GetOpcoDefault().AppName);
-                        wlanReplace = deviceLastUsed.GetOpcoDefault().WlanName;
+                        opco = deviceLastUsed.GetOpcoDefault() ?? settings.OpcoDefault;
+                        Logger.GetInstance("L").WriteLine("Will use OpCo '" + opco.Plmn + "' instead.");
+                        headerReplace = Common.Helper.ReplacePlaceholder(Logger.GetInstance("L"), opco.AppName);
+                        wlanReplace = opco.WlanName;
                     }
                     else
                     {
@@ -711,11 +714,14 @@ namespace Galrotro.Launcher
             guiInfo.ButtonText = resourceMngr.GetString("strBtnOk");
 
             // set picture
-            guiInfo.Picture = SystemIcons.Information.ToBitmap();
+            Image picture = SystemIcons.Information.ToBitmap();
+            guiInfo.Picture = picture;
 
             // show message box
             guiInfo.ShowDialog();
             guiInfo.Refresh();
+            guiInfo.Dispose();
+            picture.Dispose();
         }
         #endregion
 

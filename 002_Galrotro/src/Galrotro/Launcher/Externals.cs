@@ -38,9 +38,9 @@ namespace Galrotro.Launcher
                 Action<Object> myDelegate = new Action<Object>(LaunchBrowserAsync);
                 AsyncCallback myCallback = new AsyncCallback(LaunchBrowserAsyncDone);
 
-                // Runs on a thread-pool thread. EndInvoke is not called, so an exception inside
-                // LaunchBrowserAsync is neither rethrown nor logged.
-                myDelegate.BeginInvoke(null, myCallback, null);
+                // Runs on a thread-pool thread; the callback ends it and logs an exception from
+                // LaunchBrowserAsync.
+                myDelegate.BeginInvoke(null, myCallback, myDelegate);
             }
             catch (Exception e)
             {
@@ -92,6 +92,15 @@ namespace Galrotro.Launcher
         private static void LaunchBrowserAsyncDone(IAsyncResult ar)
         {
             Logger.GetInstance("L").WriteLine(string.Empty);
+
+            try
+            {
+                ((Action<Object>)ar.AsyncState).EndInvoke(ar);
+            }
+            catch (Exception e)
+            {
+                Logger.GetInstance("L").WriteLine("Can't start default browser with URL \"" + browserUrl + "\"" + Environment.NewLine + e.ToString());
+            }
         }
 
 
@@ -173,6 +182,7 @@ namespace Galrotro.Launcher
             catch (Exception ex)
             {
                 Logger.GetInstance("L").WriteLine("Can't start conversion tool asynchronous. " + ex.ToString());
+                process.Dispose();
             }
         }
 
@@ -288,13 +298,14 @@ namespace Galrotro.Launcher
                 Process process = new Process();
                 process.StartInfo.FileName = updaterTool;
                 process.StartInfo.Arguments = updaterArgs;
-                process.StartInfo.UseShellExecute = false; //"Disables the shell from being used to invoke the process."
+                process.StartInfo.UseShellExecute = true; // The "runas" verb needs the shell: the updater starts elevated.
 
                 process.StartInfo.Verb = "runas";
 
                 // LastUpdate is written only after Start succeeds; if Start throws, the next call
                 // tries again.
                 process.Start();
+                process.Dispose();
 
                 // Save current date/time to prevent multiple updater start while it's running
                 Helper.SetRegistryKeyValue(Logger.GetInstance("L"), Registry.CurrentUser, Helper.RegistyPathLordeTo, "LastUpdate", System.DateTime.Now.ToString( "yyyyMMddHHmmss" ));

@@ -38,6 +38,10 @@ namespace Galrotro.Launcher
             // The list includes this process, and a process of that name from any user counts, so
             // a count of 1 means only this one.
             Logger.GetInstance("L").WriteLine("Number of running processes = " + processes.Length.ToString());
+            foreach (Process process in processes)
+            {
+                process.Dispose();
+            }
 
             // Returning here skips device setup and registry creation, but Main still enters the
             // message loop.

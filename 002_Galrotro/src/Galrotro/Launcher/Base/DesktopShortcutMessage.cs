@@ -98,9 +98,12 @@ namespace Galrotro.Launcher.Base
                 // is BSF_IGNORECURRENTTASK, so this process does not receive its own message.
                 int receiver = 0x00000008; //Broadcast the message to all listners.
                 int flags = (0x00000010 | 0x00000002);
-                // The API's return value is not checked; this method returns false only when the
-                // call throws. wParam and lParam are 0, so only the message ID carries meaning.
-                BroadcastSystemMessage(flags, ref receiver, msg, 0, 0);
+                // The API returns a positive value once the message is broadcast. wParam and lParam
+                // are 0, so only the message ID carries meaning.
+                if (BroadcastSystemMessage(flags, ref receiver, msg, 0, 0) <= 0)
+                {
+                    return false;
+                }
                 Logger.GetInstance("L").Log(System.Diagnostics.TraceLevel.Info, "Sent message {0}", msg.ToString());
 
                 return true;
