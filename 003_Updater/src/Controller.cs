@@ -368,6 +368,7 @@ namespace Updater
                         if ((fGuiSetCode.LockingCode.Equals(string.Empty)) && (fGuiSetCode.ConfirmationCode.Equals(string.Empty)))
                         {
                             Logger.GetInstance("U").WriteLine("Entered new code and confirmation code are empty.");
+                            fGuiSetCode.Dispose();
 
                             // Show again for locking code entering
                             LockButtonPressed();
@@ -380,6 +381,7 @@ namespace Updater
                         {
                             // Store the entered Security Code (new locking code) now as a MD5 hash in the registry
                             string strCodeHash = GetMD5Hash(fGuiSetCode.LockingCode);
+                            fGuiSetCode.Dispose();
                             Helper.SetRegistryKeyValue(Logger.GetInstance("U"), Registry.CurrentUser, Helper.RegistyPathLordeTo, "LockingCode", strCodeHash);
 
                             // Change button labels
@@ -397,6 +399,7 @@ namespace Updater
                         else
                         {
                             // They are not the same, show conformation error message box
+                            fGuiSetCode.Dispose();
                             this.ShowLockingCodeConfirmationError();
 
                             // Show again for locking code entering
@@ -406,6 +409,7 @@ namespace Updater
                     else
                     {
                         // If cancel button is pressed return back to main window, reset variables
+                        fGuiSetCode.Dispose();
                         theGui.SetControlEnabled("btnLock", true);
                         return;
                     }
@@ -457,6 +461,7 @@ namespace Updater
             {
                 // Calculate a MD5 hash out of the entered locking code
                 string strCodeHash = GetMD5Hash(guiEnterCode.LockingCode);
+                guiEnterCode.Dispose();
                 // Read the locking code from registry
                 string strSavedCode = Helper.GetRegistryKeyValue(Logger.GetInstance("U"), Registry.CurrentUser, Helper.RegistyPathLordeTo, "LockingCode");
 
@@ -486,6 +491,7 @@ namespace Updater
                 }
             }
 
+            guiEnterCode.Dispose();
             return false;
         }
 
@@ -509,6 +515,7 @@ namespace Updater
             fGuiInfoSmall.MessageHeaderText = LocRM.GetString("strIncorrectCodeEntered");
             fGuiInfoSmall.MessageText = LocRM.GetString("strIncorrectCodeEnteredMsg");
             fGuiInfoSmall.ShowDialog();
+            fGuiInfoSmall.Dispose();
         }
 
         /// <summary>
@@ -528,6 +535,7 @@ namespace Updater
             fGuiInfoLarge.MessageText = LocRM.GetString("strCodeNotConfirmedMsg");
             fGuiInfoLarge.ButtonText = LocRM.GetString("strBtnClose");
             fGuiInfoLarge.ShowDialog();
+            fGuiInfoLarge.Dispose();
         }
 
         /// <summary>
@@ -601,21 +609,24 @@ namespace Updater
 
                                 Logger.GetInstance("U").WriteLine("Stored new code in registry.");
                             }
+                            fGuiChangeCode.Dispose();
                             return true;
                         }
                         else
                         {
                             Logger.GetInstance("U").WriteLine("Entered new code and confirmation code are different.");
+                            fGuiChangeCode.Dispose();
 
                             this.ShowLockingCodeConfirmationError();
 
                             // Show again for change new code entering
-                            this.ChangeButtonPressed();
+                            return this.ChangeButtonPressed();
                         }
                     }
                     else
                     {
                         Logger.GetInstance("U").WriteLine("Entered old code is not valid.");
+                        fGuiChangeCode.Dispose();
 
                         // It is a wrong code, tell that him/her.. and try again
                         this.ShowWrongLockingCodeError();
@@ -626,6 +637,7 @@ namespace Updater
                         }
                     }
                 } // result was "Cancel"
+                fGuiChangeCode.Dispose();
             }
 
             return false;

@@ -285,7 +285,7 @@ namespace Updater
         {
             if (System.IO.File.Exists(filePath))
             {
-                Image picture = Image.FromFile(filePath);
+                Image picture = Image.FromStream(new System.IO.MemoryStream(System.IO.File.ReadAllBytes(filePath)));
 
                 Point pt = pictureBox.Location;
                 Size size = pictureBox.Size;
@@ -309,6 +309,10 @@ namespace Updater
 
                 pictureBox.Location = newpt;
                 pictureBox.Size = newSize;
+                if (pictureBox.Image != null)
+                {
+                    pictureBox.Image.Dispose();
+                }
                 pictureBox.Image = picture;
             }
         }
@@ -492,6 +496,8 @@ namespace Updater
 
             br.Dispose();
             brText.Dispose();
+            sf.Dispose();
+            bckgnd.Dispose();
         }
 
         private void Gui_FormClosed(object sender, FormClosedEventArgs e)
@@ -576,6 +582,7 @@ namespace Updater
             btnUpdatesCheckNow.Location = new Point(x + width + 10, btnUpdatesCheckNow.Location.Y);
             Graphics g = btnUpdatesCheckNow.CreateGraphics();
             int width_new_text = (int) g.MeasureString(btnUpdatesCheckNow.Text, btnUpdatesCheckNow.Font).Width;
+            g.Dispose();
             btnUpdatesCheckNow.Size = new Size(width_new_text + 30, btnUpdatesCheckNow.Size.Height);
         }
 		
