@@ -217,6 +217,7 @@ namespace Galrotro.SingleInstance
             catch (Exception ex)
             {
                 logger.WriteLine(ex.ToString());
+                this.Dispose();
                 throw new SingleInstanceException(
                     "Failed to instantiate a new Tracker.", ex);
             }
@@ -401,7 +402,7 @@ SID           : {9}";
 					}
 					catch
 					{
-						roles = string.Format("{0}: Could not obtain role.", role);
+						roles += string.Format("{0}: Could not obtain role. ", role);
 					}
 				}
 
