@@ -58,7 +58,7 @@ namespace Galrotro.CppInternals
                 bufferLength = 200;
                 // HEAP_ZERO_MEMORY makes sure the buffer ends in a terminator even if the
                 // identifier fills it short of the end.
-                ptr = (IntPtr)NativeInterop.HeapAlloc(NativeInterop.GetProcessHeap(), (uint)NativeInterop.HeapAlloc_Flags.HEAP_ZERO_MEMORY, bufferLength * 2);
+                ptr = NativeInterop.HeapAlloc(NativeInterop.GetProcessHeap(), (uint)NativeInterop.HeapAlloc_Flags.HEAP_ZERO_MEMORY, bufferLength * 2);
                 if (ptr == IntPtr.Zero)
                 {
                     return false;

@@ -34,8 +34,8 @@ namespace Galrotro.CppInternals.OperatingSystemMessagePump
         /// <summary>
         /// These delegate types are the public event signatures.
         /// </summary>
-        public delegate void DeviceChangeEventHandler(Win32DeviceChangeEvent p0);
-        public delegate void DesktopShortcutEventHandler(Win32DesktopShortcutEvent p0);
+        public delegate void DeviceChangeEventHandler(Win32DeviceChangeEvent changeEvent);
+        public delegate void DesktopShortcutEventHandler(Win32DesktopShortcutEvent shortcutEvent);
         Action<Win32DeviceChangeEvent> deviceChangeEvent;
         Action<Win32DesktopShortcutEvent> dsEvent;
 
@@ -52,22 +52,22 @@ namespace Galrotro.CppInternals.OperatingSystemMessagePump
         uint dsMsgId;
 
         public event DeviceChangeEventHandler DeviceChangeEvent;
-        protected void raise_DeviceChangeEvent(Win32DeviceChangeEvent value0)
+        protected void OnDeviceChangeEvent(Win32DeviceChangeEvent changeEvent)
         {
             DeviceChangeEventHandler handler = DeviceChangeEvent;
             if (handler != null)
             {
-                handler(value0);
+                handler(changeEvent);
             }
         }
 
         public event DesktopShortcutEventHandler DesktopShortcutEvent;
-        protected void raise_DesktopShortcutEvent(Win32DesktopShortcutEvent value0)
+        protected void OnDesktopShortcutEvent(Win32DesktopShortcutEvent shortcutEvent)
         {
             DesktopShortcutEventHandler handler = DesktopShortcutEvent;
             if (handler != null)
             {
-                handler(value0);
+                handler(shortcutEvent);
             }
         }
 
@@ -77,9 +77,8 @@ namespace Galrotro.CppInternals.OperatingSystemMessagePump
         /// </summary>
         internal void WindowProc( HWND__ * hwnd, uint uMsg, uint wParam, int lParam )
         {
-          DateTime now = DateTime.Now;
             OperatingSystemMessage eventToQueue = new OperatingSystemMessage();
-            eventToQueue.Time = now;
+            eventToQueue.Time = DateTime.Now;
             eventToQueue.Message = (int)uMsg;
 
             // The desktop shortcut message is queued with no parameters.
@@ -96,17 +95,16 @@ namespace Galrotro.CppInternals.OperatingSystemMessagePump
                     return;
                 }
 
-                Int32 ww = (Int32)wParam;
-                eventToQueue.WordParam = Encoding.UTF8.GetBytes(ww.ToString());
+                eventToQueue.WordParam = Encoding.UTF8.GetBytes(((Int32)wParam).ToString());
 
                 eventToQueue.LongParam = null;
                 if (lParam != 0)
                 {
                     // The first DWORD of every DEV_BROADCAST structure is its total size in bytes,
                     // so that many bytes are copied.
-                    Int32 llen = Marshal.ReadInt32((IntPtr)lParam);
-                    eventToQueue.LongParam = new Byte[llen];
-                    Marshal.Copy((IntPtr)lParam, eventToQueue.LongParam, 0, llen);
+                    Int32 size = Marshal.ReadInt32((IntPtr)lParam);
+                    eventToQueue.LongParam = new Byte[size];
+                    Marshal.Copy((IntPtr)lParam, eventToQueue.LongParam, 0, size);
                 }
             }
 
@@ -161,10 +159,10 @@ namespace Galrotro.CppInternals.OperatingSystemMessagePump
                 {
                     var dsEvent = new Win32DesktopShortcutEvent();
 
-                    var h = DesktopShortcutEvent;
-                    if (h != null)
+                    var handler = DesktopShortcutEvent;
+                    if (handler != null)
                     {
-                        h(dsEvent);
+                        handler(dsEvent);
                     }
                 }
                 else if (eventFromQueue.Message == (int)NativeInterop.WindowsMessages.WM_DEVICECHANGE)
@@ -175,30 +173,29 @@ namespace Galrotro.CppInternals.OperatingSystemMessagePump
                     Int32 wparam = 0;
                     // WordParam is the decimal text written by WindowProc, so this parse undoes
                     // that encoding.
-                    Boolean check = Int32.TryParse(strWparam, out wparam);
-                    if (!check)
+                    if (!Int32.TryParse(strWparam, out wparam))
                     {
                         logMessage = (logMessage + String.Concat("WPARAM is invalid (", strWparam + ")"));
                         continue;
                     }
 
                     Win32Dbt eventType;
-                    Boolean wparamShouldExist;
                     Boolean lparamShouldExist;
+                    Boolean lparamExists;
                     switch (wparam)
                     {
                         // DBT_DEVNODES_CHANGED carries no structure, so LPARAM must be absent; the
                         // other two kinds must carry one.
                         case NativeInterop.DBT_DEVNODES_CHANGED:
-                            wparamShouldExist = false;
+                            lparamShouldExist = false;
                             eventType = Win32Dbt.DeviceNodesChanged;
                             break;
                         case NativeInterop.DBT_DEVICEARRIVAL:
-                            wparamShouldExist = true;
+                            lparamShouldExist = true;
                             eventType = Win32Dbt.DeviceArrival;
                             break;
                         case NativeInterop.DBT_DEVICEREMOVECOMPLETE:
-                            wparamShouldExist = true;
+                            lparamShouldExist = true;
                             eventType = Win32Dbt.DeviceRemoveComplete;
                             break;
                         default:
@@ -207,19 +204,19 @@ namespace Galrotro.CppInternals.OperatingSystemMessagePump
                     }
 
                     // It is assumed here that "eventFromQueue.LongParam == null" and "LPARAM == 0" are the same condition
-                    lparamShouldExist = ((eventFromQueue.LongParam != null) ? true : false);
+                    lparamExists = (eventFromQueue.LongParam != null);
                     // An event whose LPARAM presence does not match its kind is dropped.
-                    if (wparamShouldExist != lparamShouldExist)
+                    if (lparamShouldExist != lparamExists)
                     {
                         logMessage = (logMessage + "LPARAM " +
-                                     (lparamShouldExist
+                                     (lparamExists
                                        ? "should"
                                        : "does") + " not exist (" + eventType + ")");
                         continue;
                     }
 
                     // Only DeviceNodesChanged reaches this point, and it is raised with null data.
-                    if (!lparamShouldExist)
+                    if (!lparamExists)
                     {
                         SendDeviceChangeEvent(eventType, null);
                         continue;
@@ -227,11 +224,11 @@ namespace Galrotro.CppInternals.OperatingSystemMessagePump
 
                     // The structure header is three DWORDs: size, device type and reserved, so 12
                     // bytes.
-                    Int32 llen = eventFromQueue.LongParam.Length;
+                    Int32 size = eventFromQueue.LongParam.Length;
                     // Smallest allowed is DEV_BROADCAST_HDR
-                    if (llen < 12)
+                    if (size < 12)
                     {
-                        logMessage = (logMessage + String.Concat("LPARAM size (", llen + ") is invalid (" + eventType) + ")");
+                        logMessage = (logMessage + String.Concat("LPARAM size (", size + ") is invalid (" + eventType) + ")");
                         continue;
                     }
 
@@ -245,9 +242,9 @@ namespace Galrotro.CppInternals.OperatingSystemMessagePump
                                 // DEV_BROADCAST_VOLUME is the header plus a 4-byte unit mask at
                                 // offset 12 and a 2-byte flags field at offset 16, so 20 bytes
                                 // with padding.
-                                if ((UInt32)llen < 20)
+                                if (size < 20)
                                 {
-                                    logMessage = (logMessage + String.Concat("LPARAM (VOLUME) size (", llen + ") is invalid (" + eventType) + ", DBT_DEVTYP_VOLUME)");
+                                    logMessage = (logMessage + String.Concat("LPARAM (VOLUME) size (", size + ") is invalid (" + eventType) + ", DBT_DEVTYP_VOLUME)");
                                     continue;
                                 }
 
@@ -258,13 +255,13 @@ namespace Galrotro.CppInternals.OperatingSystemMessagePump
                                 String volume = String.Empty;
                                 if (bitmask != 0)
                                 {
-                                    Int32 one = 1;
+                                    Int32 bit = 1;
                                     Char letter = 'A';
                                     // Bit n stands for drive letter A plus n; for example mask
                                     // 0x14 sets bits 2 and 4 and gives "CE".
-                                    for (UInt32 i = 0; i < 26; i++, one *= 2, letter++)
+                                    for (UInt32 i = 0; i < 26; i++, bit *= 2, letter++)
                                     {
-                                        if ((one & bitmask) != 0)
+                                        if ((bit & bitmask) != 0)
                                         {
                                             volume += letter;
                                         }
@@ -297,14 +294,14 @@ namespace Galrotro.CppInternals.OperatingSystemMessagePump
                             }
                         case NativeInterop.DBT_DEVTYP_PORT:
                             {
-                                if ((UInt32)llen < 16)
+                                if (size < 16)
                                 {
-                                    logMessage = (logMessage + String.Concat("LPARAM (PORT) size (", llen + ") is invalid (" + eventType) + ", DBT_DEVTYP_PORT)");
+                                    logMessage = (logMessage + String.Concat("LPARAM (PORT) size (", size + ") is invalid (" + eventType) + ", DBT_DEVTYP_PORT)");
                                     continue;
                                 }
 
                                 // Smallest allowed is DEV_BROADCAST_PORT
-                                name = Encoding.Unicode.GetString(eventFromQueue.LongParam, (16 - 4), (llen - (16 - 4))).TrimEnd((char)0);
+                                name = Encoding.Unicode.GetString(eventFromQueue.LongParam, (16 - 4), (size - (16 - 4))).TrimEnd((char)0);
                                 var devBroadcastPort = new Win32DevBroadcastPort();
                                 devBroadcastPort.Name = name;
                                 SendDeviceChangeEvent(eventType, devBroadcastPort);
@@ -314,9 +311,9 @@ namespace Galrotro.CppInternals.OperatingSystemMessagePump
                         {
                             // DEV_BROADCAST_DEVICEINTERFACE is the 12-byte header plus a 16-byte
                             // class GUID plus at least one UTF-16 character, so 32 bytes.
-                            if ((UInt32)llen < 32)
+                            if (size < 32)
                             {
-                                logMessage = (logMessage + String.Concat("LPARAM (DEVICE INTERFACE) size (", llen + ") is invalid (" + eventType) + ", DBT_DEVTYP_DEVICEINTERFACE)");
+                                logMessage = (logMessage + String.Concat("LPARAM (DEVICE INTERFACE) size (", size + ") is invalid (" + eventType) + ", DBT_DEVTYP_DEVICEINTERFACE)");
                                 continue;
                             }
                             // Smallest allowed is DEV_BROADCAST_INTERFACE
@@ -329,7 +326,7 @@ namespace Galrotro.CppInternals.OperatingSystemMessagePump
                             }
 
                             // The name starts at offset 28, after the class GUID.
-                            name = Encoding.Unicode.GetString(eventFromQueue.LongParam, (32 - 4), (llen - (32 - 4))).TrimEnd((char)0);
+                            name = Encoding.Unicode.GetString(eventFromQueue.LongParam, (32 - 4), (size - (32 - 4))).TrimEnd((char)0);
                             // The name must start with the four characters \\?\ ; the instance
                             // identifier begins at index 4.
                             if (!name.StartsWith("\\\\?\\"))
@@ -341,27 +338,27 @@ namespace Galrotro.CppInternals.OperatingSystemMessagePump
 
                             // The text between the prefix and "#{" is the instance identifier with
                             // its backslashes written as hashes.
-                            Int32 i3 = name.IndexOf("#{");
-                            if (i3 < 4)
+                            Int32 instanceIdEnd = name.IndexOf("#{");
+                            if (instanceIdEnd < 4)
                             {
                                 logMessage = (logMessage +
                                   String.Concat("LPARAM (DEVICE INTERFACE) name (", name + ") has no instance ID end (" + eventType) + ", DBT_DEVTYP_DEVICEINTERFACE)");
                                 continue;
                             }
-                            String instanceId = name.Substring(4, (i3 - 4));
+                            String instanceId = name.Substring(4, (instanceIdEnd - 4));
 
-                            Int32 i1 = instanceId.IndexOf('#');
-                            if (i1 < 1)
+                            Int32 firstHash = instanceId.IndexOf('#');
+                            if (firstHash < 1)
                             {
                                 logMessage = (logMessage +
                                   String.Concat("LPARAM (DEVICE INTERFACE) name (", name + ") has wrong first hash (" + eventType) + ", DBT_DEVTYP_DEVICEINTERFACE)");
                                 continue;
                             }
 
-                            Int32 i2 = instanceId.IndexOf('#', (i1 + 1));
+                            Int32 secondHash = instanceId.IndexOf('#', (firstHash + 1));
                             // Exactly two inner hashes are required, with text on both sides of
                             // each; for example "USB#VID_1#5" becomes "USB\VID_1\5".
-                            if (i2 <= (i1 + 1) || i2 == (instanceId.Length - 1))
+                            if (secondHash <= (firstHash + 1) || secondHash == (instanceId.Length - 1))
                             {
                                 logMessage = (logMessage +
                                               String.Concat("LPARAM (DEVICE INTERFACE) name (",
@@ -369,12 +366,12 @@ namespace Galrotro.CppInternals.OperatingSystemMessagePump
                                                             ", DBT_DEVTYP_DEVICEINTERFACE)");
                                 continue;
                             }
-                            // Each hash is swapped for a backslash at the same index, so i2 stays
-                            // valid after the first swap.
-                            instanceId = instanceId.Remove(i1, 1);
-                            instanceId = instanceId.Insert(i1, "\\");
-                            instanceId = instanceId.Remove(i2, 1);
-                            instanceId = instanceId.Insert(i2, "\\");
+                            // Each hash is swapped for a backslash at the same index, so
+                            // secondHash stays valid after the first swap.
+                            instanceId = instanceId.Remove(firstHash, 1);
+                            instanceId = instanceId.Insert(firstHash, "\\");
+                            instanceId = instanceId.Remove(secondHash, 1);
+                            instanceId = instanceId.Insert(secondHash, "\\");
                             // Upper-casing matches the identifier form returned by the
                             // configuration manager.
                             instanceId = instanceId.ToUpperInvariant();
@@ -382,14 +379,14 @@ namespace Galrotro.CppInternals.OperatingSystemMessagePump
                             Guid networkAdapterUniqueId = Guid.Empty;
                             // A second braced GUID after the interface class GUID is taken as the
                             // network adapter identifier; without one it stays Guid.Empty.
-                            Int32 i4 = name.IndexOf("}\\{", (i3 + 2));
-                            if (i4 > (i3 + 1))
+                            Int32 adapterGuidStart = name.IndexOf("}\\{", (instanceIdEnd + 2));
+                            if (adapterGuidStart > (instanceIdEnd + 1))
                             {
-                                // This moves i4 to the opening brace, so the substring includes
-                                // both braces.
-                                i4 += 2;
-                                Int32 i5 = name.IndexOf('}', (i4 + 1));
-                                if (i5 <= i4)
+                                // This moves adapterGuidStart to the opening brace, so the
+                                // substring includes both braces.
+                                adapterGuidStart += 2;
+                                Int32 adapterGuidEnd = name.IndexOf('}', (adapterGuidStart + 1));
+                                if (adapterGuidEnd <= adapterGuidStart)
                                 {
                                     logMessage = (logMessage +
                                                   String.Concat("LPARAM (DEVICE INTERFACE) name (",
@@ -398,13 +395,12 @@ namespace Galrotro.CppInternals.OperatingSystemMessagePump
                                     continue;
                                 }
 
-                                String tempGuid = name.Substring(i4, (i5 - i4 + 1));
+                                String adapterGuid = name.Substring(adapterGuidStart, (adapterGuidEnd - adapterGuidStart + 1));
                                 try
                                 {
                                     // The Guid constructor throws on bad text, which drops the
                                     // event.
-                                    Guid guid2 = new Guid(tempGuid);
-                                    networkAdapterUniqueId = guid2;
+                                    networkAdapterUniqueId = new Guid(adapterGuid);
                                 }
                                 catch (Exception)
                                 {
@@ -419,8 +415,7 @@ namespace Galrotro.CppInternals.OperatingSystemMessagePump
                             var devBroadcastDeviceInterface = new Win32DevBroadcastDeviceInterface();
                             // The constructor reads the 16 bytes in Windows GUID layout, with the
                             // first three fields little-endian.
-                            var guid = new Guid(classGuidBin);
-                            devBroadcastDeviceInterface.ClassGuid = guid;
+                            devBroadcastDeviceInterface.ClassGuid = new Guid(classGuidBin);
                             devBroadcastDeviceInterface.InstanceId = instanceId;
                             devBroadcastDeviceInterface.NetworkAdapterUniqueId = networkAdapterUniqueId;
 
@@ -429,7 +424,7 @@ namespace Galrotro.CppInternals.OperatingSystemMessagePump
                             }
                         // Device types other than volume, port and interface are dropped.
                         default:
-                            logMessage = (logMessage + String.Concat("LPARAM device type (", devtype + ") is invalid (" + eventType) + ", " + llen + ")");
+                            logMessage = (logMessage + String.Concat("LPARAM device type (", devtype + ") is invalid (" + eventType) + ", " + size + ")");
                             continue;
                     }
                 }
@@ -446,20 +441,20 @@ namespace Galrotro.CppInternals.OperatingSystemMessagePump
             deviceChangeEvent.Data = eventData;
 
             // Raise deviceChangeEvent
-            var dce = DeviceChangeEvent;
-            if (dce != null)
+            var handler = DeviceChangeEvent;
+            if (handler != null)
             {
-                dce(deviceChangeEvent);
+                handler(deviceChangeEvent);
             }
         }
 
         private void SendDesktopShortcutEvent()
         {
             var shortcutEvent = new Win32DesktopShortcutEvent();
-            var dse = DesktopShortcutEvent;
-            if (dse != null)
+            var handler = DesktopShortcutEvent;
+            if (handler != null)
             {
-                dse(shortcutEvent);
+                handler(shortcutEvent);
             }
         }
 
