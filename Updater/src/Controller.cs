@@ -852,8 +852,7 @@ namespace Updater
                 int iPendingNotifications = 0;
 
                 // Use our product code to get our collection
-                string pc = productCode;
-                NotificationCollection collection = agent.GetNotificationCollection(pc);
+                NotificationCollection collection = agent.GetNotificationCollection(productCode);
 
                 // Check all notifications if they have been downloaded (status = 0)
                 for (int i = 1; i <= collection.Count; i++)
@@ -879,7 +878,7 @@ namespace Updater
                     Logger.GetInstance("U").WriteLine("Agent.exe -> ShowNotifications()");
 
                     // Call Agent to show client notifications
-                    agent.ShowNotifications(pc, ApplicationContext.acVisible);
+                    agent.ShowNotifications(productCode, ApplicationContext.acVisible);
                 }
             }
             else
@@ -1141,7 +1140,7 @@ namespace Updater
                     Type type = jumplist.GetType("JumplistPresenter");
 
                     // Create an instance
-                    object o = Activator.CreateInstance(type);
+                    Activator.CreateInstance(type);
 
                     // The constructor does all the things we want here
 

@@ -542,8 +542,7 @@ namespace Updater
             if (string.IsNullOrEmpty(key))
                 return;
             
-            int num = Convert.ToInt32(key, 16);
-            string languageSwitchedByUser = num.ToString();
+            string languageSwitchedByUser = Convert.ToInt32(key, 16).ToString();
             theController.LanguageSwitchedByUser(languageSwitchedByUser);
         }
 		

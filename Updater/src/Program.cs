@@ -43,7 +43,7 @@ namespace Updater
 
             bool hasGui = false; 
             bool hasIpc = false; 
-            bool isFirstInstance = false;
+            bool anotherInstanceRunning = false;
             // GetCommandLineArgs puts the program path at index 0, so a length of 1 means no
             // options were given and a length of 2 means exactly one.
             if(commandlineArray.Length == 1) {
@@ -51,7 +51,7 @@ namespace Updater
                 Process[] updaterProcesses = Process.GetProcessesByName("Updater");
                 // More than one Updater process means this start is not the only running copy.
                 if(updaterProcesses.Length > 1) {
-                    isFirstInstance = true;
+                    anotherInstanceRunning = true;
                 }
             }
             else if(commandlineArray.Length == 2) {
@@ -95,7 +95,7 @@ namespace Updater
                 else {
                     // With another copy already running, only the foreground request is sent and
                     // this process ends without opening its own window.
-                    if(isFirstInstance) {
+                    if(anotherInstanceRunning) {
                         SendIpcMessage("jumpListForeground");
                     }
                     else {
